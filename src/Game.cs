@@ -409,9 +409,8 @@ public class Game : Singleton<Game>
         var item = matrix[x, z].item;
         if (!item)
             return;
-        // The tier's numeric value is both the particle count and the points added, which differs
-        // from the Prices table used in CashUpdate's preview.
-        var p = (int)item.tier;
+        // The price is both the particle count and the points added, as in CashUpdate's preview.
+        var p = Grabbable.Prices[(int)item.tier];
         // The particle system is unparented so it outlives the item destroyed below, then is
         // cleaned up after 5 seconds.
         item.psDollars.transform.SetParent(null, true);
@@ -607,7 +606,7 @@ public class Game : Singleton<Game>
         _currentLevelParent.transform.position = Vector3.zero;
         // The preview parent becomes the current level; it was built with tiers 2 and 3, and tier
         // 4 is added now.
-        levels[generation].CreateTiles(tier: 4, parent: _currentLevelParent);
+        levels[generation].CreateTiles(4, _currentLevelParent);
         levels[generation].ResetGameCellsInside();
 
         if (!lastGeneration)

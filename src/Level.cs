@@ -86,10 +86,10 @@ public class Level
 	/// as large as older.
 	/// </summary>
 	public static void ProcessDelta(Level older, Level newer,
-		System.Action<int,int> onOld,
-		System.Action<int,int> onIntersection,
-		System.Action<int,int> onNew,
-		System.Action<int,int> onOutside)
+		System.Action<int,int> sell,
+		System.Action<int,int> keep,
+		System.Action<int,int> add,
+		System.Action<int,int> remove = null)
 	{
 		for (int z = 0; z < older.tiles.GetLength(1); z++)
 			for (int x = 0; x < older.tiles.GetLength(0); x++)
@@ -97,17 +97,17 @@ public class Level
 				var wasyou  = 2 <= older.tiles[x,z] && older.tiles[x,z] <= 3;
 				var newyou  = 2 <=newer.  tiles[x,z] && newer.  tiles[x,z] <= 3;
 				if (wasyou && newyou) {
-					if (onIntersection != null)
-						onIntersection(x, z);
+					if (keep != null)
+						keep(x, z);
 				} else if (wasyou)	{
-					if (onOld != null)
-						onOld(x, z);
+					if (sell != null)
+						sell(x, z);
 				} else if (newyou) {
-					if (onNew != null)
-						onNew(x, z);
+					if (add != null)
+						add(x, z);
 				} else {
-					if (onOutside != null)
-						onOutside(x, z);
+					if (remove != null)
+						remove(x, z);
 				}
 			}
 	}
