@@ -5,22 +5,32 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static Host;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class GameTests
+// Loads the Game scene through the host and plays its first frame.
+public static class Host
 {
-    static Game Load(int seed = 1)
+    public static Game Load()
     {
-        Program.Start(seed);
+        Program.Start(1);
         Program.Play("1");
         return Singleton<Game>.Instance;
     }
 
-    static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
+    public static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
 
-    static Grabbable[] Items(Game game) => game.matrix.Cast<Game.Cell>().Select(c => c.item).Where(i => i != null).ToArray();
+    public static Grabbable[] Items(Game game) => game.matrix.Cast<Game.Cell>().Select(c => c.item).Where(i => i != null).ToArray();
 
+    public static PlayerController Player(string name) => GameObject.Find(name).GetComponent<PlayerController>();
+
+    // Puts the player, hands turned right, one cell left of the item, so that it targets it.
+    public static void StandLeftOf(PlayerController p, Grabbable item) => p.transform.position = item.transform.position - new Vector3(1, 0, 0);
+}
+
+public class GameTests
+{
     [Fact]
     public void Start_lays_out_parents_home_with_twenty_items()
     {
@@ -34,13 +44,6 @@ public class GameTests
 
 public class PlayTests
 {
-    static Game Load() { Program.Start(1); Program.Play("1"); return Singleton<Game>.Instance; }
-
-    static PlayerController Player(string name) => GameObject.Find(name).GetComponent<PlayerController>();
-
-    // Puts the player, hands turned right, one cell left of the item, so that it targets it.
-    static void StandLeftOf(PlayerController p, Grabbable item) => p.transform.position = item.transform.position - new Vector3(1, 0, 0);
-
     [Fact]
     public void Axes_push_player1_turn_its_hands_and_aim_at_the_cell_ahead()
     {
@@ -60,7 +63,7 @@ public class PlayTests
     {
         var game = Load();
         var p = Player("Player1");
-        var items = game.matrix.Cast<Game.Cell>().Select(c => c.item).Where(i => i != null).ToList();
+        var items = Items(game).ToList();
         Grabbable a = items[0], b = items[1];
         var cellA = a.transform.position;
         StandLeftOf(p, a);
@@ -94,7 +97,7 @@ public class PlayTests
     [Fact]
     public void A_character_refuses_a_second_item_while_it_holds_one()
     {
-        var items = Load().matrix.Cast<Game.Cell>().Select(c => c.item).Where(i => i != null).ToList();
+        var items = Items(Load());
         var hands = new GameObject("Hands").AddComponent<Hands>();
         hands.Take(items[0]);
         hands.Take(items[1]);
@@ -119,12 +122,6 @@ public class PlayTests
 
 public class GenerationTests
 {
-    static Game Load() { Program.Start(1); Program.Play("1"); return Singleton<Game>.Instance; }
-
-    static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
-
-    static Grabbable[] Items(Game game) => game.matrix.Cast<Game.Cell>().Select(c => c.item).Where(i => i != null).ToArray();
-
     // Cells of Parent's home that Living alone drops.
     static Vector3 SellCell(int i) => new Vector3(-9 + i % 3, 0, -8 + i / 3);
 
@@ -141,16 +138,10 @@ public class GenerationTests
             game.PutItem(item);
             sum += Grabbable.Prices[(int)item.tier];
             Program.Play("1");
-            Assert.Contains($"{(sum < Game.MinSell ? "<color=red>" : "")}Selling ${sum}", Text("Points"));
+            Assert.Contains($"Selling ${sum}", Text("Points"));
+            Assert.Equal(sum < Game.MinSell, Text("Points").Contains("<color=red>"));
         }
         return sum;
-    }
-
-    static void GrabSomething(Game game)
-    {
-        var p = GameObject.Find("Player1").GetComponent<PlayerController>();
-        p.transform.position = Items(game)[0].transform.position - new Vector3(1, 0, 0);
-        Program.Play("1 Grab");
     }
 
     [Fact]
@@ -167,7 +158,8 @@ public class GenerationTests
     {
         var game = Load();
         var fsm = game.GetComponent<GameFSM>();
-        GrabSomething(game);
+        StandLeftOf(Player("Player1"), Items(game)[0]);
+        Program.Play("1 Grab");
         Program.Play("1");
         Assert.StartsWith("Soon you'll have to move out.", Text("Tutorial"));
         Assert.All(fsm.greenArrows, a => Assert.True(a.gameObject.activeSelf));
@@ -192,7 +184,8 @@ public class GenerationTests
     public void The_move_sells_burns_keeps_and_retiers_items_and_lays_out_the_next_home()
     {
         var game = Load();
-        GrabSomething(game);
+        StandLeftOf(Player("Player1"), Items(game)[0]);
+        Program.Play("1 Grab");
         int sold = SellSix(game);
         var kept = new List<Grabbable>();
         var burned = new List<Grabbable>();
@@ -267,10 +260,6 @@ public class LevelTests
 
 public class ThiefTests
 {
-    static Game Load() { Program.Start(1); Program.Play("1"); return Singleton<Game>.Instance; }
-
-    static Grabbable[] Items(Game game) => game.matrix.Cast<Game.Cell>().Select(c => c.item).Where(i => i != null).ToArray();
-
     // Leaves one valuable outside the home, at the given place, and lets the thieves loose.
     static Grabbable LoneValuable(Game game, Vector3 at)
     {
@@ -338,13 +327,11 @@ public class EndingTests
     [Fact]
     public void The_coffin_thief_carries_the_coffin_off_and_the_win_scene_shows_the_score()
     {
-        Program.Start(1);
-        Program.Play("1");
-        var game = Singleton<Game>.Instance;
+        var game = Load();
         for (int i = 0; i < 3; i++)
             game.NextGeneration();
         Program.Play("1");
-        var panel = GameObject.Find("Points").GetComponent<Text>().text;
+        var panel = Text("Points");
         var score = Regex.Matches(panel, @"(Score|Selling) \$(\d+)").Sum(m => int.Parse(m.Groups[2].Value));
         score += game.levels[4].Matching(2).Concat(game.levels[4].Matching(3)).Select(c => game.matrix[c.x, c.z].item).Where(i => i != null).Sum(i => Grabbable.Prices[(int)i.tier]);
         game.NextGeneration();
@@ -361,7 +348,7 @@ public class EndingTests
         }
         Program.Play("1");
         Assert.True(carried);
-        Assert.Equal("Rest in peace.\nScore: $" + score, GameObject.Find("Win").GetComponent<Text>().text);
+        Assert.Equal("Rest in peace.\nScore: $" + score, Text("Win"));
     }
 
     [Fact]
@@ -371,9 +358,9 @@ public class EndingTests
         Menu.score = 7;
         Engine.LoadScene("Win");
         Program.Play("1");
-        Assert.Equal("Rest in peace.\nScore: $7", GameObject.Find("Win").GetComponent<Text>().text);
+        Assert.Equal("Rest in peace.\nScore: $7", Text("Win"));
         Program.Play("click");
-        Assert.StartsWith("Welcome new subscribers!", GameObject.Find("Tutorial").GetComponent<Text>().text);
-        Assert.StartsWith("<b>Score $0</b>", GameObject.Find("Points").GetComponent<Text>().text);
+        Assert.StartsWith("Welcome new subscribers!", Text("Tutorial"));
+        Assert.StartsWith("<b>Score $0</b>", Text("Points"));
     }
 }

@@ -93,7 +93,6 @@ namespace UnityEngine
         public static GameObject Find(string name) => Engine.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-        public T GetComponentInChildren<T>() => transform.GetComponentInChildren<T>();
 
         public T AddComponent<T>() where T : Component, new()
         {
