@@ -50,7 +50,9 @@ public class CharController : MonoBehaviour
         handLeft.localPosition = Vector3.Lerp(new Vector3(-0.229f, 0, 0.136f), new Vector3(0.227f, 0.090999997f, 0.136f), Mathf.Cos(_handAngle * Mathf.Deg2Rad) * 0.5f + 0.5f);
         handLeft.localRotation = Quaternion.Euler(7.854001f, 20.375f, _handAngle);
         handRight.localRotation = Quaternion.Euler(0, 0, _handAngle);
-        Vector3 force = dir * CalcMoveForce();
+        // Scaled by the frame's share of a physics step, as forces added in Update pile up until
+        // the next step; the push per game second then doesn't depend on the frame rate.
+        Vector3 force = dir * CalcMoveForce() * (Time.deltaTime / Time.fixedDeltaTime);
         _rb.AddForce(force);
     }
 

@@ -187,6 +187,7 @@ public class GameFSM : MonoBehaviour
 			if (slowdown && timer < LevelNormalTime-1f) {
 				Time.timeScale      = 1;
 				Time.fixedDeltaTime = 0.02f;
+				slowdown = false;
 			}
 			if (timer <= 0f)
 				ChangeState(State.LevelMoveOut);

@@ -178,6 +178,9 @@ public class GenerationTests
         Program.Play("750");
         Assert.Equal(0.25f, Time.timeScale);
         Assert.Null(GameObject.Find("MoveOut"));
+        while (game.generation < 2)
+            Program.Play("1");
+        Assert.Equal(1f, Time.timeScale);
     }
 
     [Fact]

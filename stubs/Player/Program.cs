@@ -26,6 +26,7 @@ public static class Program
     {
         UnityEngine.Random.InitState(seed);
         Time.timeScale = 1;
+        Time.fixedDeltaTime = 0.02f;
         Scenes.Register();
         Engine.LoadScene("Game");
     }
