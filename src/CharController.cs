@@ -38,7 +38,7 @@ public class CharController : MonoBehaviour
     protected virtual float CalcTargetHandAngle()
     {
         // Converts the travel direction to degrees; moving along +Z gives 90 plus angleOffset.
-        return Mathf.Atan2(_dirZ, _dirX) * 57.29578f + angleOffset;
+        return Mathf.Atan2(_dirZ, _dirX) * Mathf.Rad2Deg + angleOffset;
     }
 
     protected void Move()
@@ -47,13 +47,12 @@ public class CharController : MonoBehaviour
         _handAngle = Mathf.LerpAngle(_handAngle, CalcTargetHandAngle(), angleLerpRate * Time.deltaTime);
         // Cosine maps the hand angle to 0..1, so 0 degrees puts the left hand at the second pose
         // and 180 at the first.
-        handLeft.localPosition = Vector3.Lerp(new Vector3(-0.229f, 0, 0.136f), new Vector3(0.227f, 0.090999997f, 0.136f), Mathf.Cos(_handAngle * Mathf.Deg2Rad) * 0.5f + 0.5f);
+        handLeft.localPosition = Vector3.Lerp(new Vector3(-0.229f, 0, 0.136f), new Vector3(0.227f, 0.091f, 0.136f), Mathf.Cos(_handAngle * Mathf.Deg2Rad) * 0.5f + 0.5f);
         handLeft.localRotation = Quaternion.Euler(7.854001f, 20.375f, _handAngle);
         handRight.localRotation = Quaternion.Euler(0, 0, _handAngle);
         // Scaled by the frame's share of a physics step, as forces added in Update pile up until
         // the next step; the push per game second then doesn't depend on the frame rate.
-        Vector3 force = dir * CalcMoveForce() * (Time.deltaTime / Time.fixedDeltaTime);
-        _rb.AddForce(force);
+        _rb.AddForce(dir * CalcMoveForce() * (Time.deltaTime / Time.fixedDeltaTime));
     }
 
     protected void Grab(Grabbable gb)
