@@ -39,8 +39,7 @@ public class GameFSM : MonoBehaviour
 
 	/// <summary>
 	/// Sums the prices of items on cells that belong to the current home but not the next one,
-	/// which are the items that get sold. Needs levels[generation+1] to exist. The threshold must
-	/// match MinSell in ChangeState.
+	/// which are the items that get sold. Needs levels[generation+1] to exist.
 	/// </summary>
 	private bool DetectSell()
 	{
@@ -48,7 +47,7 @@ public class GameFSM : MonoBehaviour
 		var items = new List<Grabbable>();
 		Level.ProcessDelta(game.levels[game.generation], game.levels[game.generation+1],
 			(x,z) => items.Add(game.matrix[x,z].item), null, null, null);
-		return items.Where(it => it != null).Sum(it => Grabbable.Prices[(int)it.tier]) >= 6; // MIN SELL
+		return items.Where(it => it != null).Sum(it => Grabbable.Prices[(int)it.tier]) >= Game.MinSell;
 	}
 
 	private void Start()
@@ -62,8 +61,6 @@ public class GameFSM : MonoBehaviour
 
 	private void ChangeState(State to)
 	{
-		// Shown to players only; DetectSell uses its own literal 6, so change both together.
-		const int MinSell = 6;
 		var from = current;
 		current = to;
 		switch (to)
@@ -75,7 +72,7 @@ public class GameFSM : MonoBehaviour
 
 		case State.TutMoveOut:
 			uiTutorial.text = "Soon you'll have to move out.\n\nThings left on your <color=green>current home</color> will be sold (green part).\n\n"
-				+ "You must <b>sell at least $"+ MinSell +"</b> in valuables to survive.";
+				+ "You must <b>sell at least $"+ Game.MinSell +"</b> in valuables to survive.";
 			foreach (var gb in FindObjectsOfType<Grabbable>().Where(gb => gb.tier >= Grabbable.Tier.Silver )) {
 				gb.arrowDown.gameObject.SetActive(true);
 				if (gb.tier == Grabbable.Tier.Gold)
