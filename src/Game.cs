@@ -101,7 +101,7 @@ public class Game : Singleton<Game>
         return GeometryUtility.TestPlanesAABB(planes, new Bounds(xf.position, Vector3.one));
     }
 
-    public System.Collections.Generic.IEnumerable<Cell> Filter(System.Func<int, int, Vector3, Cell, bool> predicate)
+    public IEnumerable<Cell> Filter(Func<int, int, Vector3, Cell, bool> predicate)
     {
         for (int iz = 0; iz < matrix.GetLength(1); ++iz)
             for (int ix = 0; ix < matrix.GetLength(0); ++ix)
@@ -384,13 +384,13 @@ public class Game : Singleton<Game>
         {
             // A thief is "entering" until first seen on screen; once it leaves the screen again it
             // is recycled and any carried item counts as stolen.
-            bool os = IsOnscreen(r.transform);
-            if (r.entering && os)
+            bool onscreen = IsOnscreen(r.transform);
+            if (r.entering && onscreen)
             {
                 r.entering = false;
             }
 
-            if (!r.entering && !os)
+            if (!r.entering && !onscreen)
             {
                 r.entering = true;
                 if (r.grabbed)
@@ -540,7 +540,7 @@ public class Game : Singleton<Game>
                 // goes to Menu before the Win scene loads.
                 Destroy(this.gameObject);
                 Menu.score = points;
-                UnityEngine.SceneManagement.SceneManager.LoadScene("Win");
+                SceneManager.LoadScene("Win");
             }
         }
         // The second player joins only when its grab button is first pressed.
@@ -653,7 +653,7 @@ public class Game : Singleton<Game>
             _player1.SetActive(false);
             _player2.SetActive(false);
 
-            var kr=Instantiate(prefabCoffinGb);
+            Instantiate(prefabCoffinGb);
             coffinRatman.gameObject.SetActive(true);
             coffinRatman.entering = true;
             // The coffin thief moves at double force and heads in +x.
