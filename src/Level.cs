@@ -94,15 +94,15 @@ public class Level
 		for (int z = 0; z < older.tiles.GetLength(1); z++)
 			for (int x = 0; x < older.tiles.GetLength(0); x++)
 			{
-				var wasyou  = 2 <= older.tiles[x,z] && older.tiles[x,z] <= 3;
-				var newyou  = 2 <=newer.  tiles[x,z] && newer.  tiles[x,z] <= 3;
-				if (wasyou && newyou) {
+				var wasHome = 2 <= older.tiles[x,z] && older.tiles[x,z] <= 3;
+				var newHome = 2 <=newer.  tiles[x,z] && newer.  tiles[x,z] <= 3;
+				if (wasHome && newHome) {
 					if (keep != null)
 						keep(x, z);
-				} else if (wasyou)	{
+				} else if (wasHome)	{
 					if (sell != null)
 						sell(x, z);
-				} else if (newyou) {
+				} else if (newHome) {
 					if (add != null)
 						add(x, z);
 				} else {
